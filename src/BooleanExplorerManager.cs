@@ -338,6 +338,7 @@ namespace BooleanExplorerView
 
         private void HandleBeforeDragNode(System.Object sender, BeforeDragDropNodeEventArgs args)
         {
+            mAutoScrollTimer.Enabled = true;
         }
 
         private void HandleQueryContinueDrag(System.Object sender, QueryContinueDragNodeEventArgs args)
