@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using BooleanExplorerView;
 using ManagedServices;
+using MaxCustomControls.BooleanExplorerControls;
 using Xunit;
 using MaxPath = MaxSDK.Util.Path;
 
@@ -19,7 +20,8 @@ public unsafe class BooleanExplorerManagerTests
     private static readonly string sFolder = Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
     private static readonly Control sUiThread = StartUiThread();
     private static BooleanExplorerManager Manager => BooleanExplorerManager.GetManager();
-    private static Form Dialog => Control.FromHandle((IntPtr)Manager.GetBooleanExplorerHWND()) as Form;
+    private static BooleanExplorerDialog Dialog => Control.FromHandle((IntPtr)Manager.GetBooleanExplorerHWND()) as BooleanExplorerDialog;
+    private static TreeView Tree => (TreeView)Dialog.ExplorerControl.Controls[0];
 
     private static Control StartUiThread()
     {
@@ -177,7 +179,7 @@ public unsafe class BooleanExplorerManagerTests
         Manager.OpenBooleanExplorer();
         var layout = new Rectangle(170, 140, 340, 240);
         MoveDialog(layout);
-        ((MaxCustomControls.BooleanExplorerControls.BooleanExplorerDialog)Dialog).SaveCurrentLayoutAsDefaultItem.PerformClick();
+        Dialog.SaveCurrentLayoutAsDefaultItem.PerformClick();
         MoveDialog(new Rectangle(60, 50, 300, 300));
 
         Manager.ResetBooleanExplorer();
@@ -190,7 +192,7 @@ public unsafe class BooleanExplorerManagerTests
     public void RefreshShowsCurrentOperandsInVisibleDialogOnly() => OnUiThread(() =>
     {
         Manager.OpenBooleanExplorer();
-        var tree = (TreeView)((MaxCustomControls.BooleanExplorerControls.BooleanExplorerDialog)Dialog).ExplorerControl.Controls[0];
+        TreeView tree = Tree;
         AppSDK.BooleanOperands.Add("Box001");
         Manager.RefreshUI();
         Assert.Equal("Box001", tree.Nodes[tree.Nodes.Count - 1].Text);
@@ -220,7 +222,7 @@ public unsafe class BooleanExplorerManagerTests
         }
         Manager.OpenBooleanExplorer();
         MoveDialog(new Rectangle(100, 100, 300, 300));
-        var tree = (TreeView)((MaxCustomControls.BooleanExplorerControls.BooleanExplorerDialog)Dialog).ExplorerControl.Controls[0];
+        TreeView tree = Tree;
         Rectangle area = tree.RectangleToScreen(tree.ClientRectangle);
         int x = area.X + 30;
 
