@@ -64,17 +64,12 @@ namespace BooleanExplorerView
                 // Drops any disposed dialog first so that IsBooleanExplorerValid stays false until
                 // the new dialog is assigned.
                 mBooleanExplorerDialog = null;
-                System.GC.KeepAlive(this);
                 BooleanExplorerDialog dialog = BuildBooleanExplorer(mBooleanExplorerState);
-                System.GC.KeepAlive(this);
                 mBooleanExplorerDialog = dialog;
-                System.GC.KeepAlive(this);
                 // Captures the new dialog's layout straight away, so a later save still has a
                 // state even if the window never closes normally.
                 mBooleanExplorerState = dialog.SaveState();
-                System.GC.KeepAlive(this);
                 mBooleanExplorerDialog.ShowModeless();
-                System.GC.KeepAlive(this);
             }
             
             return true;
@@ -85,7 +80,6 @@ namespace BooleanExplorerView
             if (IsBooleanExplorerValid())
             {
                 mBooleanExplorerDialog.Close();
-                System.GC.KeepAlive(this);
             }
             // Cleared even when the dialog was already disposed, so the next open always builds a
             // fresh dialog.
@@ -109,16 +103,12 @@ namespace BooleanExplorerView
                 CloseBooleanExplorer();
 
                 BooleanExplorerDialog dialog = BuildBooleanExplorer(mBooleanExplorerState);
-                System.GC.KeepAlive(this);
                 mBooleanExplorerDialog = dialog;
-                System.GC.KeepAlive(this);
 
                 MaxCustomControls.MaxForm.ShowInViewport(dialog, hParent, X, Y, H, W);
-                System.GC.KeepAlive(this);
                 // The state is taken after docking, so the saved layout reflects the viewport
                 // placement.
                 mBooleanExplorerState = mBooleanExplorerDialog.SaveState();
-                System.GC.KeepAlive(this);
             }
             
             return true;
@@ -136,14 +126,12 @@ namespace BooleanExplorerView
             }
 
             void* voidPtr = mBooleanExplorerDialog.Handle.ToPointer();
-            System.GC.KeepAlive(this);
             return (HWND__*)voidPtr;
         }
 
         public bool IsBooleanExplorerVisible()
         {
             bool valid = IsBooleanExplorerValid();
-            System.GC.KeepAlive(this);
 
             if (!valid)
             {
@@ -151,7 +139,6 @@ namespace BooleanExplorerView
             }
 
             bool visible = mBooleanExplorerDialog.Visible;
-            System.GC.KeepAlive(this);
 
             return visible;
         }
@@ -159,7 +146,6 @@ namespace BooleanExplorerView
         public bool IsBooleanExplorerInViewport()
         {
             bool valid = IsBooleanExplorerValid();
-            System.GC.KeepAlive(this);
 
             if (!valid)
             {
@@ -167,7 +153,6 @@ namespace BooleanExplorerView
             }
 
             bool inViewport = AppSDK.IsExtendedViewport(mBooleanExplorerDialog.Handle);
-            System.GC.KeepAlive(this);
 
             return inViewport;
         }
@@ -180,7 +165,6 @@ namespace BooleanExplorerView
         {
             if (MarshalHelper.MaxPathIsNotValid(aConfigFilePath))
             {
-                System.GC.KeepAlive(this);
                 return false;
             }
 
@@ -188,7 +172,6 @@ namespace BooleanExplorerView
             if (IsBooleanExplorerValid())
             {
                 mBooleanExplorerState = mBooleanExplorerDialog.SaveState();
-                System.GC.KeepAlive(this);
             }
 
             if (null != mBooleanExplorerState)
@@ -196,16 +179,13 @@ namespace BooleanExplorerView
                 IExplorerIO io = MarshalHelper.MaxPathToIOWrapper(MarshalHelper.DefaultConfigManager, aConfigFilePath);
                 if (null == io)
                 {
-                    System.GC.KeepAlive(this);
                     return false;
                 }
 
                 bool result = io.WriteCustomizationState(mBooleanExplorerState);
-                System.GC.KeepAlive(this);
                 return result;
             }
             
-            System.GC.KeepAlive(this);
             return true;
         }
 
@@ -217,21 +197,18 @@ namespace BooleanExplorerView
         {
             if (MarshalHelper.MaxPathIsNotValid(aConfigFilePath))
             {
-                System.GC.KeepAlive(this);
                 return false;
             }
 
             IExplorerIO io = MarshalHelper.MaxPathToIOWrapper(MarshalHelper.DefaultConfigManager, aConfigFilePath);
             if (null == io)
             {
-                System.GC.KeepAlive(this);
                 return false;
             }
 
             var state = new DefaultBooleanExplorerCustomizationState();
             if (!io.ReadCustomizationState(state))
             {
-                System.GC.KeepAlive(this);
                 return false;
             }
 
@@ -242,12 +219,10 @@ namespace BooleanExplorerView
             if (IsBooleanExplorerValid())
             {
                 mBooleanExplorerDialog.LoadState(state);
-                System.GC.KeepAlive(this);
             }
             else
             {
                 mBooleanExplorerDialog = null;
-                System.GC.KeepAlive(this);
             }
 
             return true;
@@ -273,7 +248,6 @@ namespace BooleanExplorerView
                 Debug.Assert(null != traversal);
                 EventArgs args = EventArgs.Empty;
                 dataFacade.HandleNodePropertyChanged(traversal.CurrentRootNode, args);
-                System.GC.KeepAlive(this);
             }
         }
 
@@ -281,7 +255,6 @@ namespace BooleanExplorerView
         {
             Dispose(true);
             GC.SuppressFinalize(this);
-            GC.KeepAlive(this);
         }
 
         /// <summary>
@@ -302,7 +275,6 @@ namespace BooleanExplorerView
         {
             mBooleanExplorerDialog = null;
             System.GC.Collect();
-            System.GC.KeepAlive(this);
         }
 
         /// <summary>
@@ -314,7 +286,6 @@ namespace BooleanExplorerView
             if (IsBooleanExplorerValid())
             {
                 mBooleanExplorerState = mBooleanExplorerDialog.SaveState();
-                System.GC.KeepAlive(this);
             }
             
         }
@@ -331,7 +302,6 @@ namespace BooleanExplorerView
                 if (!dialog.IsDisposed && AppSDK.IsExtendedViewport(dialog.Handle))
                 {
                     AppSDK.MakeExtendedViewportActive(dialog.Handle);
-                    System.GC.KeepAlive(this);
                 }
             }
         }
@@ -368,7 +338,6 @@ namespace BooleanExplorerView
                 if (0 == GetAsyncKeyState(VK_LBUTTON))
                 {
                     mAutoScrollTimer.Enabled = false;
-                    System.GC.KeepAlive(this);
                     return;
                 }
             }
@@ -377,7 +346,6 @@ namespace BooleanExplorerView
                 if (0 == GetAsyncKeyState(VK_RBUTTON))
                 {
                     mAutoScrollTimer.Enabled = false;
-                    System.GC.KeepAlive(this);
                     return;
                 }
             }
@@ -385,12 +353,10 @@ namespace BooleanExplorerView
             if (!IsBooleanExplorerVisible())
             {
                 mAutoScrollTimer.Enabled = false;
-                System.GC.KeepAlive(this);
                 return;
             }
 
             AutoScrollExplorerControl(mBooleanExplorerDialog.ExplorerControl);
-            System.GC.KeepAlive(this);
         }
 
         static BooleanExplorerManager()
@@ -446,14 +412,12 @@ namespace BooleanExplorerView
             if (IsBooleanExplorerValid())
             {
                 mBooleanExplorerState = mBooleanExplorerDialog.SaveState();
-                System.GC.KeepAlive(this);
             }
 
             if (null != mBooleanExplorerState)
             {
                 IExplorerIO io = MarshalHelper.DefaultIOWrapper(MarshalHelper.DefaultConfigManager);
                 io.WriteCustomizationState(mBooleanExplorerState);
-                System.GC.KeepAlive(this);
             }
         }
 
