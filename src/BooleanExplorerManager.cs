@@ -125,8 +125,7 @@ namespace BooleanExplorerView
                 return null;
             }
 
-            void* voidPtr = mBooleanExplorerDialog.Handle.ToPointer();
-            return (HWND__*)voidPtr;
+            return (HWND__*)mBooleanExplorerDialog.Handle.ToPointer();
         }
 
         public bool IsBooleanExplorerVisible()
@@ -182,8 +181,7 @@ namespace BooleanExplorerView
                     return false;
                 }
 
-                bool result = io.WriteCustomizationState(mBooleanExplorerState);
-                return result;
+                return io.WriteCustomizationState(mBooleanExplorerState);
             }
             
             return true;
@@ -246,8 +244,7 @@ namespace BooleanExplorerView
                 Debug.Assert(null != dataFacade);
                 var traversal = dataFacade.Traversal;
                 Debug.Assert(null != traversal);
-                EventArgs args = EventArgs.Empty;
-                dataFacade.HandleNodePropertyChanged(traversal.CurrentRootNode, args);
+                dataFacade.HandleNodePropertyChanged(traversal.CurrentRootNode, EventArgs.Empty);
             }
         }
 
