@@ -397,7 +397,7 @@ namespace BooleanExplorerView
         private bool IsBooleanExplorerValid()
         {
             BooleanExplorerDialog dialog = mBooleanExplorerDialog;
-            return (null == dialog) ? false : !dialog.IsDisposed;
+            return null != dialog && !dialog.IsDisposed;
         }
 
         /// <summary>
